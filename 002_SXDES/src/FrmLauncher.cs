@@ -133,7 +133,7 @@ namespace SXDES
                                 if (btn.InvokeRequired)
                                 {
                                     Do _do = new Do(btn.PerformClick);
-                                    this.Invoke(_do);
+                                    btn.Invoke(_do);
                                 }
                                 else
                                 {

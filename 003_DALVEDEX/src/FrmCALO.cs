@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using CA.Common;
 using ICA;
 using Newtonsoft.Json;
+using SXDES;
 
 namespace DALVEDEX
 {
@@ -159,7 +160,7 @@ namespace DALVEDEX
                             if (btn.InvokeRequired)
                             {
                                 Do d = new Do(btn.PerformClick);
-                                Invoke(d);
+                                btn.Invoke(d);
                             }
                             else
                             {

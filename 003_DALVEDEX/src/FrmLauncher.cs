@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json;
+using SXDES;
 
 namespace DALVEDEX
 {
@@ -137,7 +138,7 @@ namespace DALVEDEX
                             if (btn.InvokeRequired)
                             {
                                 Do d = new Do(btn.PerformClick);
-                                Invoke(d);
+                                btn.Invoke(d);
                             }
                             else
                             {
