@@ -20,12 +20,12 @@ namespace SXDES
         {
             this.label_tips.Text = string.Format("正在下载更新：{0}", this.P);
             #region 更新文件一直覆盖包含.sxdl后缀
-            string updir = "c:\\sxdes\\up";
+            string updir = System.IO.Path.Combine(System.IO.Path.GetPathRoot(System.IO.Path.GetTempPath()), "sxdes", "up");
             if (!System.IO.Directory.Exists(updir))
             {
                 System.IO.Directory.CreateDirectory(updir);
             }
-            var downFilePath = string.Format("{0}\\{1}.exe.sxdl", updir, this.P);
+            var downFilePath = System.IO.Path.Combine(updir, this.P + ".exe.sxdl");
             var downFileUrl = string.Format("{0}/{1}.exe", this.ServerHost, this.P);
             if (System.IO.File.Exists(downFilePath))
             {
