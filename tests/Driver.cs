@@ -32,13 +32,13 @@ namespace Program.Tests
                         return;
                     }
                 }
+                List<Button> buttons = Application.OpenForms.Cast<Form>().Where(f => f.Visible).SelectMany(Buttons).ToList();
                 if (clicks.Count > 0 && clicks.Peek() == "-")
                 {
-                    Application.OpenForms.Cast<Form>().Where(f => f.Visible).SelectMany(Buttons).ToList().ForEach(b => Console.WriteLine("BTN " + b.Text));
+                    buttons.ForEach(b => Console.WriteLine("BTN " + b.Text));
                     Environment.Exit(0);
                 }
-                Button button = clicks.Count == 0 ? null : Application.OpenForms.Cast<Form>().Where(f => f.Visible)
-                    .SelectMany(Buttons).FirstOrDefault(b => b.Text == clicks.Peek() && b.Visible && b.Enabled);
+                Button button = buttons.FirstOrDefault(b => clicks.Count > 0 && b.Text == clicks.Peek() && b.Visible && b.Enabled);
                 if (button != null)
                 {
                     clicks.Dequeue();
