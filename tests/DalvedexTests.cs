@@ -16,7 +16,7 @@ namespace Program.Tests
         public DalvedexTests()
         {
             Host.Serve("LastVersion.json", "{\"mivenor\":\"20240813\",\"xxca_name\":\"某某CA签章\"}");
-            Host.Serve("Config.json", "{\"demo\":\"mivenor\",\"other\":\"xxca\"}");
+            Host.Serve("Config.json", "{\"demo\":\"mivenor\",\"other\":\"xxca\",\"fjca\":\"mivenor\"}");
             Host.Serve("doc.pdf", "%PDF-1.4 test");
         }
 
@@ -37,18 +37,20 @@ namespace Program.Tests
         {
             Assert.Contains("BTN " + Plugin, Host.Run("DALVEDEX", Document, null, "-"));
             Assert.DoesNotContain("BTN " + Plugin, Host.Run("DALVEDEX", Document.Replace("issuer=demo", "issuer=other"), null, "-"));
+            Assert.Contains("BTN " + Plugin, Host.Run("DALVEDEX", Document.Replace("issuer=demo", "issuer=fjca"), null, "-"));
         }
 
         [Theory]
-        [InlineData("dalvedex")]
-        [InlineData("sxcalo")]
-        public void A_plugin_older_than_required_is_updated(string scheme)
+        [InlineData("dalvedex", null)]
+        [InlineData("sxcalo", null)]
+        [InlineData("sxcalo", "LANG=zh_CN.UTF-8")]
+        public void A_plugin_older_than_required_is_updated(string scheme, string env)
         {
             Host.Serve("LastVersion.json", "{\"mivenor\":\"20250101\"}");
             Host.ServeInstaller("MIVENOR_20250101.exe");
             string link = scheme == "dalvedex" ? Document : Login;
 
-            var messages = Host.Run("DALVEDEX", link, null, "更新版本");
+            var messages = Host.Run("DALVEDEX", link, env, "更新版本");
 
             Assert.Empty(messages);
             Assert.Equal(link, System.IO.File.ReadAllText(System.IO.Path.Combine(Host.UpDir, "MIVENOR_20250101.exe.txt")));

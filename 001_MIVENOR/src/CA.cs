@@ -148,6 +148,8 @@ namespace MIVENOR
                 // each entry must split on "||" into at least two fields.
                 _strCertData = frmlo.ktca.SOF_ExportUserCert(fields[1]);
                 _strSignData = frmlo.ktca.SOF_SignData(fields[1], data);
+                // The first key in the list logs in and signs; the others are not asked.
+                break;
             }
             return _strSignData;
         }

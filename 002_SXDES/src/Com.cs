@@ -54,6 +54,7 @@ namespace SXDES
                 }
                 catch (Exception)
                 {
+                    File.Delete(assemblyFileName + ".old");
                     File.Move(assemblyFileName, (assemblyFileName + ".old"));
                 }
             }

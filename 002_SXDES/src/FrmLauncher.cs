@@ -28,7 +28,7 @@ namespace SXDES
             InitializeComponent();
             this.sArg = arg;
             string[] parts = arg.Replace("sxdes://", "").Replace("sxdes2://", "").Replace("/", "").Split("?".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-            this.Arg = parts[0];
+            this.Arg = parts.Length > 0 ? parts[0] : "";
             if (parts.Length > 1)
             {
                 string[] clients = parts[1].Split("&".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);

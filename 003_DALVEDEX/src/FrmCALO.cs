@@ -33,7 +33,7 @@ namespace DALVEDEX
 
             sArg = arg;
             string[] args = arg.Replace("sxcalo://", "").Replace("/", "").Split("?".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-            Arg = args[0]; //云端系统获取的待签数据
+            Arg = args.Length > 0 ? args[0] : ""; //云端系统获取的待签数据
             if(args.Length>1)
             {
                 string[] pms = args[1].Split("&".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
@@ -74,6 +74,7 @@ namespace DALVEDEX
                 return Assembly.LoadFile(string.Format("{0}Plugins\\{1}.dll", AppDomain.CurrentDomain.BaseDirectory, dllName));
             else
             {
+                if (Ass == null) return null;
                 var resourceName = string.Format("{0}.Libs.{1}.dll", Ass.GetName().Name, dllName);
                 using (var stream = Ass.GetManifestResourceStream(resourceName))
                 {

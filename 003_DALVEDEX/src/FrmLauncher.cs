@@ -27,7 +27,7 @@ namespace DALVEDEX
 
             sArg = arg;
             string[] args = arg.Replace("dalvedex://", "").Replace("/", "").Split("?".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-            Arg = args[0]; //云端系统获取的待签数据
+            Arg = args.Length > 0 ? args[0] : ""; //云端系统获取的待签数据
             if (args.Length > 1)
             {
                 pms = args[1].Split("&".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
@@ -37,7 +37,7 @@ namespace DALVEDEX
                     {
                         issuer = pm.Replace("issuer=", "");
                     }
-                    if (pm.ToLower().EndsWith("ca"))
+                    else if (pm.ToLower().EndsWith("ca"))
                     {
                         CaType = pm;
                     }
