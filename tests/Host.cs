@@ -56,8 +56,7 @@ namespace Program.Tests
                 Directory.Delete(plugins, true);
             }
             Directory.CreateDirectory(plugins);
-            string folder = program == "SXDES" ? "002_SXDES" : "003_DALVEDEX";
-            string built = Path.Combine(Here, "..", "..", "..", "..", folder, "bin", new DirectoryInfo(Here).Parent.Name, "net48", "Plugins");
+            string built = Path.Combine(Here, "..", "..", "..", "..", program, "bin", new DirectoryInfo(Here).Parent.Name, "net48", "Plugins");
             foreach (string file in Directory.GetFiles(built, "*.dll"))
             {
                 File.Copy(file, Path.Combine(plugins, Path.GetFileName(file)));
