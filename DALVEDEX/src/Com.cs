@@ -53,7 +53,7 @@ namespace DALVEDEX
         /// <summary>
         /// Config.json: each issuer's allowed plug-in Ids.
         /// </summary>
-        public static Dictionary<string, string> GetConfgiDictFromRemote()
+        public static Dictionary<string, string> GetConfigDictFromRemote()
         {
             return GetDictFromRemote("Config.json");
         }

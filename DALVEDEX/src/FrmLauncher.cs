@@ -49,7 +49,7 @@ namespace DALVEDEX
             }
 
             Com.VersionDict = VersionDict = Com.GetLastVersionDictFromRemote();
-            ConfigDict = Com.GetConfgiDictFromRemote();
+            ConfigDict = Com.GetConfigDictFromRemote();
             var newVersion = VersionDict != null && VersionDict.ContainsKey("version") ? VersionDict["version"] : Version;
             Version = string.Compare(newVersion, Version) >= 0 ? newVersion : Version;
         }
