@@ -31,21 +31,21 @@ namespace SXDES
             this.Arg = parts.Length > 0 ? parts[0] : "";
             if (parts.Length > 1)
             {
-                string[] clients = parts[1].Split("&".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                if (clients.Length > 0)
+                string[] pms = parts[1].Split("&".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                if (pms.Length > 0)
                 {
-                    this.Version = clients[0];
+                    this.Version = pms[0];
                 }
-                if (clients.Length > 1)
+                if (pms.Length > 1)
                 {
-                    this.CaType = clients[1];
+                    this.CaType = pms[1];
                     JJMType = "SXJJM";
                 }
             }
 
             this.VersionDict = Com.GetLastVersionFromRemote();
-            var temp = (this.VersionDict != null && this.VersionDict.ContainsKey("version")) ? this.VersionDict["version"] : this.Version;
-            this.Version = ( string.Compare(temp, this.Version) >= 0 ) ? temp : this.Version;
+            var newVersion = (this.VersionDict != null && this.VersionDict.ContainsKey("version")) ? this.VersionDict["version"] : this.Version;
+            this.Version = ( string.Compare(newVersion, this.Version) >= 0 ) ? newVersion : this.Version;
             if (this.VersionDict != null && this.VersionDict.ContainsKey("sxdes"))
             {
                 this.Version = this.VersionDict["sxdes"];
