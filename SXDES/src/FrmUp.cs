@@ -7,26 +7,26 @@ namespace SXDES
     public partial class FrmUp : Form
     {
         private string ServerHost = ConfigurationManager.AppSettings["Server"].ToString();
-        private string P;
+        private string UpdateName;
         private string SArg;
-        public FrmUp(string p, string sArg)
+        public FrmUp(string updateName, string sArg)
         {
             InitializeComponent();
-            this.P = p;
+            this.UpdateName = updateName;
             this.SArg = sArg;
         }
 
         private void FrmUp_Load(object sender, EventArgs e)
         {
-            this.label_tips.Text = string.Format("正在下载更新：{0}", this.P);
+            this.label_tips.Text = string.Format("正在下载更新：{0}", this.UpdateName);
             #region 更新文件一直覆盖包含.sxdl后缀
             string updir = System.IO.Path.Combine(System.IO.Path.GetPathRoot(System.IO.Path.GetTempPath()), "sxdes", "up");
             if (!System.IO.Directory.Exists(updir))
             {
                 System.IO.Directory.CreateDirectory(updir);
             }
-            var downFilePath = System.IO.Path.Combine(updir, this.P + ".exe.sxdl");
-            var downFileUrl = string.Format("{0}/{1}.exe", this.ServerHost, this.P);
+            var downFilePath = System.IO.Path.Combine(updir, this.UpdateName + ".exe.sxdl");
+            var downFileUrl = string.Format("{0}/{1}.exe", this.ServerHost, this.UpdateName);
             if (System.IO.File.Exists(downFilePath))
             {
                 System.IO.File.Delete(downFilePath);
@@ -37,7 +37,7 @@ namespace SXDES
                 dn.DownLoadCompleted += new CA.Common.HttpHelper.DownLoadCompletedEventHandler(dn_completed);
                 dn.DownLoadProgressChanged += new CA.Common.HttpHelper.DownLoadProgressChangedEventHandler(dn_prc);
                 dn.ErrorMsg += new CA.Common.HttpHelper.ErrorMsgEventHandler(ErrorMsg);
-                dn.DownFile(downFileUrl, downFilePath, string.Format("SXDES2_UP_{0}",this.P), Guid.NewGuid().ToString());
+                dn.DownFile(downFileUrl, downFilePath, string.Format("SXDES2_UP_{0}",this.UpdateName), Guid.NewGuid().ToString());
             });
             t.Start();
         }
@@ -64,7 +64,7 @@ namespace SXDES
             }
             else
             {
-                this.label_tips.Text = string.Format("下载完成：{0}", this.P);
+                this.label_tips.Text = string.Format("下载完成：{0}", this.UpdateName);
             }
 
             var destFileName = downFilePath.Replace(".sxdl", "");
