@@ -17,17 +17,13 @@ namespace MIVENOR
         {
             get
             {
-                Image image = null;
+                var t = MethodBase.GetCurrentMethod().DeclaringType;
+                // The bitmap is an embedded resource named from this type's namespace, so
+                // renaming the namespace breaks the lookup.
+                using (var stm = Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("{0}.{1}", t.Namespace, "ca.bmp")))
                 {
-                    var t = MethodBase.GetCurrentMethod().DeclaringType;
-                    // The bitmap is an embedded resource named from this type's namespace, so
-                    // renaming the namespace breaks the lookup.
-                    using (var stm = Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("{0}.{1}", t.Namespace, "ca.bmp")))
-                    {
-                        image = Image.FromStream(stm);
-                    }
+                    return Image.FromStream(stm);
                 }
-                return image;
             }
         }
         public string Extension
